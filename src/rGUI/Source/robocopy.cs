@@ -99,8 +99,8 @@ namespace RobocopyGUI
                 paramReference[i] = new Param();
             }
 
-            paramReference[0].Syntax = "/E"; paramReference[0].Description = "Copy Subdirectories, but not empty ones."; paramReference[0].ParamType = ParamType.Switch; paramReference[0].Position = 1;
-            paramReference[1].Syntax = "/S"; paramReference[1].Description = "Copy subdirectories, including empty ones."; paramReference[1].ParamType = ParamType.Switch; paramReference[1].Position = 2;
+            paramReference[0].Syntax = "/E"; paramReference[0].Description = "Copy subdirectories, including empty ones."; paramReference[0].ParamType = ParamType.Switch; paramReference[0].Position = 1;
+            paramReference[1].Syntax = "/S"; paramReference[1].Description = "Copy Subdirectories, but not empty ones."; paramReference[1].ParamType = ParamType.Switch; paramReference[1].Position = 2;
             paramReference[2].Syntax = "/LEV:"; paramReference[2].Description = "Only copy the top given number of levels of the source directory tree."; paramReference[2].ParamType = ParamType.SingleValue; paramReference[2].Position = 3;
             paramReference[3].Syntax = "/Z"; paramReference[3].Description = "Copy files in restartable mode."; paramReference[3].ParamType = ParamType.Switch; paramReference[3].Position = 4;
             paramReference[4].Syntax = "/B"; paramReference[4].Description = "Copy files in backup mode."; paramReference[4].ParamType = ParamType.Switch; paramReference[4].Position = 5;
