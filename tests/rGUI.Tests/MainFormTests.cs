@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -90,6 +91,44 @@ namespace RobocopyGUI.Tests
                 form.removeButton.PerformClick();
                 waitFor(() => form.commandBox.Text != "robocopy src dst /Z /PURGE", 10000);
                 Assert.Equal("robocopy src dst /PURGE", form.commandBox.Text);
+            }
+        }
+
+        [Fact]
+        public void RunCopiesTheFilesAndShowsTheExitCode()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(folder, "src"));
+            File.WriteAllText(Path.Combine(folder, "src", "a.txt"), "a");
+            File.WriteAllText(Path.Combine(folder, "src", "b.txt"), "b");
+            using (MainForm form = showForm()) {
+                form.sourceBox.Text = Path.Combine(folder, "src");
+                form.targetBox.Text = Path.Combine(folder, "dst");
+                waitFor(() => form.commandBox.Text != "", 10000);
+                form.runButton.PerformClick();
+                Assert.False(form.runButton.Enabled);
+                waitFor(() => form.runButton.Enabled, 10000);
+                Assert.Equal("robocopy ended with exit code 1", form.statusLabel.Text);
+                Assert.Equal("b", File.ReadAllText(Path.Combine(folder, "dst", "b.txt")));
+                Assert.True(File.Exists(Path.Combine(folder, "dst", "a.txt")));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RunWithoutRobocopyShowsTheError()
+        {
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetTempPath());
+            try {
+                using (MainForm form = showForm()) {
+                    form.runButton.PerformClick();
+                    waitFor(() => form.runButton.Enabled, 10000);
+                    Assert.StartsWith("robocopy could not be started: ", form.statusLabel.Text);
+                    Assert.True(form.runButton.Enabled);
+                }
+            } finally {
+                Environment.SetEnvironmentVariable("PATH", path);
             }
         }
     }

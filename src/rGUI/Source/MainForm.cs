@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -17,6 +19,8 @@ namespace RobocopyGUI
         internal Button removeButton = new Button();
         internal ListView jobList = new ListView();
         internal TextBox commandBox = new TextBox();
+        internal Button runButton = new Button();
+        internal Label statusLabel = new Label();
         #endregion
 
         private RobocopyJob job;
@@ -27,6 +31,7 @@ namespace RobocopyGUI
             ClientSize = new Size(800, 536);
             job = new RobocopyJob(this);
             job.CommandChanged += new RobocopyJob.CommandChangedHandler(job_CommandChanged);
+            job.CommandCompleted += new RobocopyJob.CommandCompletedHandler(job_CommandCompleted);
 
             AnchorStyles top = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             place(new Label() { Text = "Source" }, 8, 11, 56, 20, AnchorStyles.Top | AnchorStyles.Left);
@@ -42,6 +47,8 @@ namespace RobocopyGUI
             place(removeButton, 602, 114, 80, 24, AnchorStyles.Top | AnchorStyles.Right);
             place(jobList, 516, 144, 276, 324, AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right);
             place(commandBox, 8, 476, 784, 20, AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            place(runButton, 8, 504, 80, 24, AnchorStyles.Bottom | AnchorStyles.Left);
+            place(statusLabel, 96, 509, 696, 20, AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
 
             foreach (ListView list in new ListView[] { paramList, jobList }) {
                 list.View = View.Details; list.FullRowSelect = true; list.MultiSelect = false; list.HideSelection = false;
@@ -52,6 +59,7 @@ namespace RobocopyGUI
             }
             addButton.Text = "Add";
             removeButton.Text = "Remove";
+            runButton.Text = "Run";
             commandBox.ReadOnly = true;
 
             sourceBox.TextChanged += new EventHandler(sourceBox_TextChanged);
@@ -59,6 +67,7 @@ namespace RobocopyGUI
             filesBox.TextChanged += new EventHandler(filesBox_TextChanged);
             addButton.Click += new EventHandler(addButton_Click);
             removeButton.Click += new EventHandler(removeButton_Click);
+            runButton.Click += new EventHandler(runButton_Click);
         }
 
         private void place(Control control, int x, int y, int width, int height, AnchorStyles anchor)
@@ -127,6 +136,18 @@ namespace RobocopyGUI
         void job_CommandChanged(RobocopyJob sender, EventArgs e)
         {
             commandBox.Text = job.Command;
+        }
+
+        void runButton_Click(object sender, EventArgs e)
+        {
+            runButton.Enabled = false;
+            job.RunJob();
+        }
+
+        void job_CommandCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            runButton.Enabled = true;
+            statusLabel.Text = e.Error != null ? "robocopy could not be started: " + e.Error.Message : "robocopy ended with exit code " + ((Process)e.Result).ExitCode;
         }
 
         #endregion
