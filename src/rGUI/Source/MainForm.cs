@@ -33,13 +33,12 @@ namespace RobocopyGUI
             job.CommandChanged += new RobocopyJob.CommandChangedHandler(job_CommandChanged);
             job.CommandCompleted += new RobocopyJob.CommandCompletedHandler(job_CommandCompleted);
 
-            AnchorStyles top = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             place(new Label() { Text = "Source" }, 8, 11, 56, 20, AnchorStyles.Top | AnchorStyles.Left);
-            place(sourceBox, 70, 8, 722, 20, top);
+            place(sourceBox, 70, 8, 722, 20, AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
             place(new Label() { Text = "Target" }, 8, 37, 56, 20, AnchorStyles.Top | AnchorStyles.Left);
-            place(targetBox, 70, 34, 722, 20, top);
+            place(targetBox, 70, 34, 722, 20, AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
             place(new Label() { Text = "Files" }, 8, 63, 56, 20, AnchorStyles.Top | AnchorStyles.Left);
-            place(filesBox, 70, 60, 722, 20, top);
+            place(filesBox, 70, 60, 722, 20, AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
             place(paramList, 8, 88, 500, 380, AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
             place(new Label() { Text = "Value" }, 516, 91, 44, 20, AnchorStyles.Top | AnchorStyles.Right);
             place(valueBox, 566, 88, 226, 20, AnchorStyles.Top | AnchorStyles.Right);
