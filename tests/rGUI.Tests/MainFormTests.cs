@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using RobocopyGUI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
