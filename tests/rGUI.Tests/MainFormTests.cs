@@ -106,6 +106,7 @@ namespace RobocopyGUI.Tests
                 waitFor(() => form.commandBox.Text != "", 10000);
                 form.runButton.PerformClick();
                 Assert.False(form.runButton.Enabled);
+                form.job.RunJob();
                 waitFor(() => form.runButton.Enabled, 10000);
                 Assert.Equal("robocopy ended with exit code 1", form.statusLabel.Text);
                 Assert.Equal("b", File.ReadAllText(Path.Combine(folder, "dst", "b.txt")));

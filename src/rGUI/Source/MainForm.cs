@@ -23,7 +23,7 @@ namespace RobocopyGUI
         internal Label statusLabel = new Label();
         #endregion
 
-        private RobocopyJob job;
+        internal RobocopyJob job;
 
         public MainForm()
         {

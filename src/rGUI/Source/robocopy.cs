@@ -258,7 +258,7 @@ namespace RobocopyGUI
 
         public void RunJob()
         {
-            commandThread.RunWorkerAsync();
+            if (!commandThread.IsBusy) { commandThread.RunWorkerAsync(); }
         }
 
         private void buildCommand() 
