@@ -250,7 +250,7 @@ namespace RobocopyGUI
 
         public void RemoveJobParameter(string syntax)
         {
-            JobParam param = parameters.SingleOrDefault(x => x.Syntax == syntax) as JobParam;
+            JobParam param = parameters.SingleOrDefault(x => x.Syntax == syntax);
             if (param != null) {
                 RemoveJobParameter(param);
             }
